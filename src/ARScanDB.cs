@@ -729,10 +729,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
                 default: break;
             }
 
-            // The active filter is appended with AND, so it depends on one of the item-type cases
-            // above having added a WHERE.
+            // The active filter joins the item-type filter with AND, or starts the WHERE itself
+            // when the item type adds none (ALLITEMS).
             if (!ShowInactive)
-                selectStr = selectStr + "AND IsActive = 1 ";
+                selectStr = selectStr + (selectStr.Contains("WHERE") ? "AND" : "WHERE") + " IsActive = 1 ";
 
             selectStr = selectStr + "ORDER BY Number";
 

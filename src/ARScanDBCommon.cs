@@ -10,6 +10,7 @@ using System.Windows.Forms;
 
 using Microsoft.Win32;
 using EvnoTia.Common;
+using EvnoTia.ARScan.Common;
 using EvnoTia.ARScan.Data.ARScanDBLib.DataSets;
 
 namespace EvnoTia.ARScan.Data.ARScanDBLib
@@ -438,7 +439,7 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         {
             // StepCount is the max value sent with every step report. Pos goes up by one for each
             // read step and each insert step.
-            int StepCount = 4;  // This is the number of steps in the progress indicator
+            int StepCount = 16;  // This is the number of steps in the progress indicator: 8 reads and 8 inserts
             int Pos = 0;        // Progress position
             // Read the synch db and bulid up the data sets to be inserted into the Download DB
 
@@ -473,7 +474,7 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Progress, "Reading Items", "", StepCount, Pos++)) return false;
             DatasetARScanDBItems DsARScanItems = new DatasetARScanDBItems();
-            DsARScanItems = aRScanDB.GetItems(Defines.enumItemType.ALL_INVENTORY_ITEMS, false);
+            DsARScanItems = aRScanDB.GetItems(Defines.enumItemType.SERVICEORPRODUCTITEM, false);
             if (DsARScanItems == null) return false;
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Progress, "Reading Item Price Matrix", "", StepCount, Pos++)) return false;
