@@ -274,6 +274,7 @@ public class JobTests : LibraryTest
             Assert.Equal(2, download.GetItemPriceMatrix().ItemPriceMatrix.Count);
             Assert.Equal(2, download.GetPaymentMethods().PaymentMethods.Count);
             Assert.Equal("File Created Ok", reports.Last().ProgressMessage);
+            Assert.All(reports, e => Assert.InRange(e.Pos, 0, e.Max));
             Assert.Empty(Boxes);
 
             common.ReportProgress += e => e.Cancel = e.Caption == "Inserting Items";

@@ -75,7 +75,7 @@ namespace System.Data.SqlServerCe
 
         internal SqliteConnection Sqlite { get; private set; }
 
-        // Only the Data Source is used. SQLite refuses to open a missing file instead of creating it.
+        // Only the Data Source of a connection string is used.
         internal static string SqlitePath(string connectionString)
         {
             return (string)new DbConnectionStringBuilder { ConnectionString = connectionString }["Data Source"];
@@ -87,6 +87,7 @@ namespace System.Data.SqlServerCe
             set
             {
                 connectionString = value;
+                // Opening a missing file fails instead of creating it.
                 Sqlite = new SqliteConnection("Data Source=" + SqlitePath(value) + ";FailIfMissing=True;BinaryGUID=True");
             }
         }
