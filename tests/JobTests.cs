@@ -126,16 +126,11 @@ public class JobTests : LibraryTest
         UI(() =>
         {
             string path = PathOf("ARScan.sdf");
-            string connectionString = "Data Source=" + path + ";";
-            new SqlCeEngine(connectionString).CreateDatabase();
-            using (SqlCeConnection connection = new SqlCeConnection(connectionString))
-            {
-                connection.Open();
-                new SqlCeCommand(@"CREATE TABLE TblParams (Params_ID int NOT NULL, Params_ARScanDBVersion int NULL, Params_LastDataRefreshDate datetime NULL,
-                    Params_CompanyFileUID uniqueidentifier NULL, Params_CompanyFileName nvarchar(100) NULL,
-                    Params_DefaultStocktakeAccountUID uniqueidentifier NULL, Params_DefaultStocktakeJobUID uniqueidentifier NULL);
-                    INSERT INTO TblParams (Params_ID, Params_ARScanDBVersion) VALUES (1, 1)", connection).ExecuteNonQuery();
-            }
+            new SqlCeEngine("Data Source=" + path + ";").CreateDatabase();
+            Execute(path, @"CREATE TABLE TblParams (Params_ID int NOT NULL, Params_ARScanDBVersion int NULL, Params_LastDataRefreshDate datetime NULL,
+                Params_CompanyFileUID uniqueidentifier NULL, Params_CompanyFileName nvarchar(100) NULL,
+                Params_DefaultStocktakeAccountUID uniqueidentifier NULL, Params_DefaultStocktakeJobUID uniqueidentifier NULL);
+                INSERT INTO TblParams (Params_ID, Params_ARScanDBVersion) VALUES (1, 1)");
             ARScanDB aRScanDB = new ARScanDB(path);
 
             Assert.True(aRScanDB.CheckAndUpdateDB());
@@ -145,11 +140,7 @@ public class JobTests : LibraryTest
             Assert.Equal(Guid.Empty, row.Params_DefaultAdjustInventoryJobUID);
             Assert.Empty(Boxes);
 
-            using (SqlCeConnection connection = new SqlCeConnection(connectionString))
-            {
-                connection.Open();
-                new SqlCeCommand("UPDATE TblParams SET Params_ARScanDBVersion = NULL", connection).ExecuteNonQuery();
-            }
+            Execute(path, "UPDATE TblParams SET Params_ARScanDBVersion = NULL");
             Assert.False(aRScanDB.CheckAndUpdateDB());
             Assert.Equal(new[] { "Error", "Error" }, Boxes);
             Assert.Contains("DB Version is 0", NewLog);

@@ -175,6 +175,16 @@ public abstract class LibraryTest : IDisposable
         return new ARScanDBSales(PathOf("ARScanSales.sdf"));
     }
 
+    // Changes a file behind the library's back, as a damaged or older file would be.
+    protected static void Execute(string path, string sql)
+    {
+        using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + path + ";"))
+        {
+            connection.Open();
+            new SqlCeCommand(sql, connection).ExecuteNonQuery();
+        }
+    }
+
     // The scans turned into counts, as the stocktake screen does.
     protected static void Count(ARScanDB aRScanDB, ARScanDBStocktake stocktake)
     {

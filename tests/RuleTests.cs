@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
 using EvnoTia.ARScan.Data.ARScanDBLib;
@@ -12,15 +11,6 @@ using Xunit;
 /// </summary>
 public class RuleTests : LibraryTest
 {
-    private static void Execute(string path, string sql)
-    {
-        using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + path + ";"))
-        {
-            connection.Open();
-            new SqlCeCommand(sql, connection).ExecuteNonQuery();
-        }
-    }
-
     // Counting
 
     [Fact]
