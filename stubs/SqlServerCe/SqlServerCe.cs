@@ -315,9 +315,17 @@ namespace System.Data.SqlServerCe
 
         protected override DbParameter CreateDbParameter() { return new SqlCeParameter(); }
 
-        public override int ExecuteNonQuery() { return SqlCeException.Run(() => ToSqlite().ExecuteNonQuery()); }
+        public override int ExecuteNonQuery()
+        {
+            using (SqliteCommand command = ToSqlite())
+                return SqlCeException.Run(() => command.ExecuteNonQuery());
+        }
 
-        public override object ExecuteScalar() { return SqlCeException.Run(() => ToSqlite().ExecuteScalar()); }
+        public override object ExecuteScalar()
+        {
+            using (SqliteCommand command = ToSqlite())
+                return SqlCeException.Run(() => command.ExecuteScalar());
+        }
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
