@@ -97,19 +97,21 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 // Verify checks the file at the path currently set. A message box is shown on both
                 // outcomes.
-                SqlCeEngine en = new SqlCeEngine(GetConnectionString());
-                if (!en.Verify())
+                using (SqlCeEngine en = new SqlCeEngine(GetConnectionString()))
                 {
-                    // A null connection string repairs the file in place and keeps every row that
-                    // can be recovered.
-                    en.Repair(null, RepairOption.RecoverAllPossibleRows);
-                    MessageBox.Show("ARScan Database Repaired", "Information", MessageBoxButtons.OK, MessageBoxIcon.Asterisk,
-                            MessageBoxDefaultButton.Button1);
-                }
-                else
-                {
-                    MessageBox.Show("ARScan Database Verified Ok", "Information", MessageBoxButtons.OK, MessageBoxIcon.Asterisk,
-                            MessageBoxDefaultButton.Button1);
+                    if (!en.Verify())
+                    {
+                        // A null connection string repairs the file in place and keeps every row that
+                        // can be recovered.
+                        en.Repair(null, RepairOption.RecoverAllPossibleRows);
+                        MessageBox.Show("ARScan Database Repaired", "Information", MessageBoxButtons.OK, MessageBoxIcon.Asterisk,
+                                MessageBoxDefaultButton.Button1);
+                    }
+                    else
+                    {
+                        MessageBox.Show("ARScan Database Verified Ok", "Information", MessageBoxButtons.OK, MessageBoxIcon.Asterisk,
+                                MessageBoxDefaultButton.Button1);
+                    }
                 }
 
                 return true;
@@ -487,10 +489,12 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         {
             try
             {
-                SqlCeEngine en = new SqlCeEngine(GetConnectionString());
-                // The file is created first and then opened with the same connection string for
-                // the schema.
-                en.CreateDatabase();
+                using (SqlCeEngine en = new SqlCeEngine(GetConnectionString()))
+                {
+                    // The file is created first and then opened with the same connection string for
+                    // the schema.
+                    en.CreateDatabase();
+                }
 
                 bool Stat;
 

@@ -869,12 +869,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         public bool DoInsertItemBatch(SqlCeConnection sqlCeConnection,
             DatasetARScanDBItems dsARScanItems, SqlCeTransaction sqlCeTransaction)
         {
+            SqlCeCommand cmdSqlInsert = null;
             try
             {
                 // The command is made from the caller's connection and given the caller's
                 // transaction. A command on a connection with an open transaction must carry that
                 // transaction.
-                SqlCeCommand cmdSqlInsert = sqlCeConnection.CreateCommand();
+                cmdSqlInsert = sqlCeConnection.CreateCommand();
                 cmdSqlInsert.Transaction = sqlCeTransaction;
 
                 // With 250 items, progress is reported at 100 and 200, and then the Done report at
@@ -922,6 +923,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 ErrorLog.LogError("Error in ARScanDBCommon DoInsertItemBatch: " + e.Message, isSevere: true);
                 return false;
+            }
+            finally
+            {
+                if (cmdSqlInsert != null)
+                {
+                    cmdSqlInsert.Dispose();
+                }
             }
         }
 
@@ -1014,9 +1022,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         public bool DoInsertAccountBatch(SqlCeConnection sqlCeConnection,
             DatasetARScanDBAccounts dsARScanAccounts, SqlCeTransaction sqlCeTransaction)
         {
+            SqlCeCommand cmdSqlInsert = null;
             try
             {
-                SqlCeCommand cmdSqlInsert = sqlCeConnection.CreateCommand();
+                cmdSqlInsert = sqlCeConnection.CreateCommand();
                 cmdSqlInsert.Transaction = sqlCeTransaction;
 
                 if (!PrepareInsertOneAccountQuery(ref sqlCeConnection, ref cmdSqlInsert))
@@ -1053,6 +1062,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 ErrorLog.LogError("Error in ARScanDBCommon DoInsertAccountBatch: " + e.Message, isSevere: true);
                 return false;
+            }
+            finally
+            {
+                if (cmdSqlInsert != null)
+                {
+                    cmdSqlInsert.Dispose();
+                }
             }
         }
 
@@ -1140,9 +1156,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         public bool DoInsertJobBatch(SqlCeConnection sqlCeConnection,
             DatasetARScanDBJobs dsARScanJobs, SqlCeTransaction sqlCeTransaction)
         {
+            SqlCeCommand cmdSqlInsert = null;
             try
             {
-                SqlCeCommand cmdSqlInsert = sqlCeConnection.CreateCommand();
+                cmdSqlInsert = sqlCeConnection.CreateCommand();
                 cmdSqlInsert.Transaction = sqlCeTransaction;
 
                 const int ProgrInterval = 100; // Write progress report every 100 inserts
@@ -1183,6 +1200,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 ErrorLog.LogError("Error in ARScanDBCommon DoInsertJobBatch: " + e.Message, isSevere: true);
                 return false;
+            }
+            finally
+            {
+                if (cmdSqlInsert != null)
+                {
+                    cmdSqlInsert.Dispose();
+                }
             }
         }
 
@@ -1328,9 +1352,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         public bool DoInsertCustomerBatch(SqlCeConnection sqlCeConnection,
             DatasetARScanDBCustomers dsARScanCustomers, SqlCeTransaction sqlCeTransaction)
         {
+            SqlCeCommand cmdSqlInsert = null;
             try
             {
-                SqlCeCommand cmdSqlInsert = sqlCeConnection.CreateCommand();
+                cmdSqlInsert = sqlCeConnection.CreateCommand();
                 cmdSqlInsert.Transaction = sqlCeTransaction;
 
                 const int ProgrInterval = 100; // Write progress report every 100 inserts
@@ -1369,6 +1394,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 ErrorLog.LogError("Error in ARScanDBCommon DoInsertCustomerBatch: " + e.Message, isSevere: true);
                 return false;
+            }
+            finally
+            {
+                if (cmdSqlInsert != null)
+                {
+                    cmdSqlInsert.Dispose();
+                }
             }
         }
 
@@ -1470,9 +1502,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         public bool DoInsertItemPriceMatrixBatch(SqlCeConnection sqlCeConnection,
             DatasetARScanDBItemPriceMatrix dsARScanItemPriceMatrix, SqlCeTransaction sqlCeTransaction)
         {
+            SqlCeCommand cmdSqlInsert = null;
             try
             {
-                SqlCeCommand cmdSqlInsert = sqlCeConnection.CreateCommand();
+                cmdSqlInsert = sqlCeConnection.CreateCommand();
                 cmdSqlInsert.Transaction = sqlCeTransaction;
 
                 const int ProgrInterval = 100; // Write progress report every 100 inserts
@@ -1514,6 +1547,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 ErrorLog.LogError("Error in ARScanDBCommon DoInsertItemPriceMatrixBatch: " + e.Message, isSevere: true);
                 return false;
+            }
+            finally
+            {
+                if (cmdSqlInsert != null)
+                {
+                    cmdSqlInsert.Dispose();
+                }
             }
         }
 
@@ -1601,9 +1641,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         public bool DoInsertTaxCodeBatch(SqlCeConnection sqlCeConnection,
             DatasetARScanDBTaxCodes dsARScanTaxCode, SqlCeTransaction sqlCeTransaction)
         {
+            SqlCeCommand cmdSqlInsert = null;
             try
             {
-                SqlCeCommand cmdSqlInsert = sqlCeConnection.CreateCommand();
+                cmdSqlInsert = sqlCeConnection.CreateCommand();
                 cmdSqlInsert.Transaction = sqlCeTransaction;
 
                 if (!PrepareInsertOneTaxCodeQuery(ref sqlCeConnection, ref cmdSqlInsert))
@@ -1639,6 +1680,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 ErrorLog.LogError("Error in ARScanDBCommon DoInsertTaxCodeBatch: " + e.Message, isSevere: true);
                 return false;
+            }
+            finally
+            {
+                if (cmdSqlInsert != null)
+                {
+                    cmdSqlInsert.Dispose();
+                }
             }
         }
 
@@ -1733,9 +1781,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         public bool DoInsertEmployeeBatch(SqlCeConnection sqlCeConnection,
             DatasetARScanDBEmployees dsARScanEmployees, SqlCeTransaction sqlCeTransaction)
         {
+            SqlCeCommand cmdSqlInsert = null;
             try
             {
-                SqlCeCommand cmdSqlInsert = sqlCeConnection.CreateCommand();
+                cmdSqlInsert = sqlCeConnection.CreateCommand();
                 cmdSqlInsert.Transaction = sqlCeTransaction;
 
                 if (!PrepareInsertOneEmployeeQuery(ref sqlCeConnection, ref cmdSqlInsert))
@@ -1768,6 +1817,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 ErrorLog.LogError("Error in ARScanDBCommon DoInsertEmployeeBatch: " + e.Message, isSevere: true);
                 return false;
+            }
+            finally
+            {
+                if (cmdSqlInsert != null)
+                {
+                    cmdSqlInsert.Dispose();
+                }
             }
         }
 
@@ -1869,9 +1925,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         public bool DoInsertParamBatch(SqlCeConnection sqlCeConnection,
             DatasetARScanDBParams dsARScanParams, SqlCeTransaction sqlCeTransaction)
         {
+            SqlCeCommand cmdSqlInsert = null;
             try
             {
-                SqlCeCommand cmdSqlInsert = sqlCeConnection.CreateCommand();
+                cmdSqlInsert = sqlCeConnection.CreateCommand();
                 cmdSqlInsert.Transaction = sqlCeTransaction;
 
                 if (!PrepareInsertOneParamQuery(ref sqlCeConnection, ref cmdSqlInsert))
@@ -1907,6 +1964,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 ErrorLog.LogError("Error in ARScanDBCommon DoInsertParamBatch: " + e.Message, isSevere: true);
                 return false;
+            }
+            finally
+            {
+                if (cmdSqlInsert != null)
+                {
+                    cmdSqlInsert.Dispose();
+                }
             }
         }
 
@@ -1978,9 +2042,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         public bool DoInsertPaymentMethodBatch(SqlCeConnection sqlCeConnection,
             DatasetARScanDBPaymentMethods dsARScanPaymentMethods, SqlCeTransaction sqlCeTransaction)
         {
+            SqlCeCommand cmdSqlInsert = null;
             try
             {
-                SqlCeCommand cmdSqlInsert = sqlCeConnection.CreateCommand();
+                cmdSqlInsert = sqlCeConnection.CreateCommand();
                 cmdSqlInsert.Transaction = sqlCeTransaction;
 
                 const int ProgrInterval = 100; // Write progress report every 100 inserts
@@ -2019,6 +2084,13 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             {
                 ErrorLog.LogError("Error in ARScanDBCommon DoInsertPaymentMethodBatch: " + e.Message, isSevere: true);
                 return false;
+            }
+            finally
+            {
+                if (cmdSqlInsert != null)
+                {
+                    cmdSqlInsert.Dispose();
+                }
             }
         }
 

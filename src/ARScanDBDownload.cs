@@ -96,10 +96,10 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         {
             try
             {
-                // The engine is not disposed here, so it holds its resources until garbage
-                // collection.
-                SqlCeEngine engine = new SqlCeEngine(GetConnectionString());
-                engine.CreateDatabase();
+                using (SqlCeEngine engine = new SqlCeEngine(GetConnectionString()))
+                {
+                    engine.CreateDatabase();
+                }
 
                 bool returnValue;
 
@@ -207,23 +207,25 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         {
             try
             {
-                SqlCeEngine engine = new SqlCeEngine(GetConnectionString());
-                if (engine.Verify() == false)
+                using (SqlCeEngine engine = new SqlCeEngine(GetConnectionString()))
                 {
-                    engine.Repair(null, RepairOption.RecoverCorruptedRows);
-                    System.Windows.Forms.MessageBox.Show("ARScanDownload Database Repaired",
-                                              "Information",
-                                              System.Windows.Forms.MessageBoxButtons.OK,
-                                              System.Windows.Forms.MessageBoxIcon.Asterisk,
-                                              System.Windows.Forms.MessageBoxDefaultButton.Button1);
-                }
-                else
-                {
-                    System.Windows.Forms.MessageBox.Show("ARScanDownload Database Verified Ok",
-                                              "Information",
-                                              System.Windows.Forms.MessageBoxButtons.OK,
-                                              System.Windows.Forms.MessageBoxIcon.Asterisk,
-                                              System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                    if (engine.Verify() == false)
+                    {
+                        engine.Repair(null, RepairOption.RecoverCorruptedRows);
+                        System.Windows.Forms.MessageBox.Show("ARScanDownload Database Repaired",
+                                                  "Information",
+                                                  System.Windows.Forms.MessageBoxButtons.OK,
+                                                  System.Windows.Forms.MessageBoxIcon.Asterisk,
+                                                  System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                    }
+                    else
+                    {
+                        System.Windows.Forms.MessageBox.Show("ARScanDownload Database Verified Ok",
+                                                  "Information",
+                                                  System.Windows.Forms.MessageBoxButtons.OK,
+                                                  System.Windows.Forms.MessageBoxIcon.Asterisk,
+                                                  System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                    }
                 }
                 return true;
             }

@@ -59,23 +59,25 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         {
             try
             {
-                SqlCeEngine engine = new SqlCeEngine(GetConnectionString());
-                if (engine.Verify() == false)
+                using (SqlCeEngine engine = new SqlCeEngine(GetConnectionString()))
                 {
-                    engine.Repair(null, RepairOption.RecoverCorruptedRows);
-                    MessageBox.Show("ARScanDBSales Database Repaired",
-                                              "Information",
-                                              MessageBoxButtons.OK,
-                                              MessageBoxIcon.Asterisk,
-                                              MessageBoxDefaultButton.Button1);
-                }
-                else
-                {
-                    MessageBox.Show("ARScanDBSales Database Verified Ok",
-                                              "Information",
-                                              MessageBoxButtons.OK,
-                                              MessageBoxIcon.Asterisk,
-                                              MessageBoxDefaultButton.Button1);
+                    if (engine.Verify() == false)
+                    {
+                        engine.Repair(null, RepairOption.RecoverCorruptedRows);
+                        MessageBox.Show("ARScanDBSales Database Repaired",
+                                                  "Information",
+                                                  MessageBoxButtons.OK,
+                                                  MessageBoxIcon.Asterisk,
+                                                  MessageBoxDefaultButton.Button1);
+                    }
+                    else
+                    {
+                        MessageBox.Show("ARScanDBSales Database Verified Ok",
+                                                  "Information",
+                                                  MessageBoxButtons.OK,
+                                                  MessageBoxIcon.Asterisk,
+                                                  MessageBoxDefaultButton.Button1);
+                    }
                 }
                 return true;
             }

@@ -56,23 +56,25 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         {
             try
             {
-                SqlCeEngine engine = new SqlCeEngine(GetConnectionString());
-                if (engine.Verify() == false)
+                using (SqlCeEngine engine = new SqlCeEngine(GetConnectionString()))
                 {
-                    engine.Repair(null, RepairOption.RecoverCorruptedRows);
-                    MessageBox.Show("ARScanDBStockTake Database Repaired",
-                                              "Information",
-                                              MessageBoxButtons.OK,
-                                              MessageBoxIcon.Asterisk,
-                                              MessageBoxDefaultButton.Button1);
-                }
-                else
-                {
-                    MessageBox.Show("ARScanDBStockTake Database Verified Ok",
-                                              "Information",
-                                              MessageBoxButtons.OK,
-                                              MessageBoxIcon.Asterisk,
-                                              MessageBoxDefaultButton.Button1);
+                    if (engine.Verify() == false)
+                    {
+                        engine.Repair(null, RepairOption.RecoverCorruptedRows);
+                        MessageBox.Show("ARScanDBStockTake Database Repaired",
+                                                  "Information",
+                                                  MessageBoxButtons.OK,
+                                                  MessageBoxIcon.Asterisk,
+                                                  MessageBoxDefaultButton.Button1);
+                    }
+                    else
+                    {
+                        MessageBox.Show("ARScanDBStockTake Database Verified Ok",
+                                                  "Information",
+                                                  MessageBoxButtons.OK,
+                                                  MessageBoxIcon.Asterisk,
+                                                  MessageBoxDefaultButton.Button1);
+                    }
                 }
                 return true;
             }

@@ -399,7 +399,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeEngine
+    public class SqlCeEngine : IDisposable
     {
         private readonly string connectionString;
 
@@ -435,5 +435,8 @@ namespace System.Data.SqlServerCe
                 new SqlCeCommand("REINDEX; VACUUM;", connection).ExecuteNonQuery();
             }
         }
+
+        // Each call above opens and closes its own connection, so the engine holds nothing between calls.
+        public void Dispose() { }
     }
 }
