@@ -1350,24 +1350,24 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             aRScanScanTempRow.ScanTemp_ScannedDeleted = aRScanScannedRow.Scanned_Deleted;
             aRScanScanTempRow.ScanTemp_ScannedItemRowVersion = aRScanScannedRow.Scanned_ItemRowVersion;
 
-            DatasetARScanDBItems.ItemsRow beItemsRow;
+            DatasetARScanDBItems.ItemsRow dbItemsRow;
 
             // Each scan row runs its own item query on a new connection.
-            if (GetItemByItemUID(aRScanScannedRow.Scanned_ItemUID, out beItemsRow))
+            if (GetItemByItemUID(aRScanScannedRow.Scanned_ItemUID, out dbItemsRow))
             {
                 // Found item let's get all the required item info from matching DB item rec            
-                aRScanScanTempRow.ScanTemp_ItemName = beItemsRow.Name;
-                aRScanScanTempRow.ScanTemp_ItemDescription = beItemsRow.Description;
-                aRScanScanTempRow.ScanTemp_ItemCustomList1Value = beItemsRow.CustomList1_Value;
-                aRScanScanTempRow.ScanTemp_ItemCustomList2Value = beItemsRow.CustomList2_Value;
-                aRScanScanTempRow.ScanTemp_ItemCustomList3Value = beItemsRow.CustomList3_Value;
-                aRScanScanTempRow.ScanTemp_ItemCustomField1Value = beItemsRow.CustomField1_Value;
-                aRScanScanTempRow.ScanTemp_ItemCustomField2Value = beItemsRow.CustomField2_Value;
-                aRScanScanTempRow.ScanTemp_ItemCustomField3Value = beItemsRow.CustomField3_Value;
-                aRScanScanTempRow.ScanTemp_ItemSupplierName = beItemsRow.BuyingDetails_RestockingInformation_Supplier_Name;
+                aRScanScanTempRow.ScanTemp_ItemName = dbItemsRow.Name;
+                aRScanScanTempRow.ScanTemp_ItemDescription = dbItemsRow.Description;
+                aRScanScanTempRow.ScanTemp_ItemCustomList1Value = dbItemsRow.CustomList1_Value;
+                aRScanScanTempRow.ScanTemp_ItemCustomList2Value = dbItemsRow.CustomList2_Value;
+                aRScanScanTempRow.ScanTemp_ItemCustomList3Value = dbItemsRow.CustomList3_Value;
+                aRScanScanTempRow.ScanTemp_ItemCustomField1Value = dbItemsRow.CustomField1_Value;
+                aRScanScanTempRow.ScanTemp_ItemCustomField2Value = dbItemsRow.CustomField2_Value;
+                aRScanScanTempRow.ScanTemp_ItemCustomField3Value = dbItemsRow.CustomField3_Value;
+                aRScanScanTempRow.ScanTemp_ItemSupplierName = dbItemsRow.BuyingDetails_RestockingInformation_Supplier_Name;
 
                 // Just check to make sure Scanned data is consistent with DB
-                if ((aRScanScannedRow.Scanned_ItemNumber != beItemsRow.Number) || (aRScanScannedRow.Scanned_ItemBarcode != beItemsRow.Barcode))
+                if ((aRScanScannedRow.Scanned_ItemNumber != dbItemsRow.Number) || (aRScanScannedRow.Scanned_ItemBarcode != dbItemsRow.Barcode))
                 {
                     ErrorLog.LogError(string.Format(@"Error in ARScanDB ConvertOneScannedToScanTempRec:
  Item Number or Barcode Mismatch. Wrong database or barcode changed?
@@ -1379,9 +1379,9 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
  Barcode in DataB: {4}",
                                                     aRScanScannedRow.Scanned_ItemUID,
                                                     aRScanScannedRow.Scanned_ItemNumber,
-                                                    beItemsRow.Number,
+                                                    dbItemsRow.Number,
                                                     aRScanScannedRow.Scanned_ItemBarcode,
-                                                    beItemsRow.Barcode), true);
+                                                    dbItemsRow.Barcode), true);
                     return false;
                 }
 
@@ -1837,15 +1837,15 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
                     sqlCeDataAdapter.DeleteCommand = new SqlCeCommand(deleteCandidateStr, sqlCeConnection);
                     sqlCeDataAdapter.DeleteCommand.Transaction = sqlCeTransaction;
 
-                    SqlCeParameter WPDeleteParam = (SqlCeParameter)sqlCeDataAdapter.DeleteCommand.Parameters.Add("@Counted_ItemUID", SqlDbType.UniqueIdentifier);
-                    WPDeleteParam.SourceColumn = "Counted_ItemUID";
+                    SqlCeParameter deleteWhereParam1 = sqlCeDataAdapter.DeleteCommand.Parameters.Add("@Counted_ItemUID", SqlDbType.UniqueIdentifier);
+                    deleteWhereParam1.SourceColumn = "Counted_ItemUID";
                     // Deletes match on the key as it was loaded (Original version), so a row whose
                     // item or location was edited in the grid still finds the record it came from.
-                    WPDeleteParam.SourceVersion = DataRowVersion.Original;
+                    deleteWhereParam1.SourceVersion = DataRowVersion.Original;
 
-                    SqlCeParameter WDeleteeParam1 = (SqlCeParameter)sqlCeDataAdapter.DeleteCommand.Parameters.Add("@Counted_LocationID", SqlDbType.Int);
-                    WDeleteeParam1.SourceColumn = "Counted_LocationID";
-                    WDeleteeParam1.SourceVersion = DataRowVersion.Original;
+                    SqlCeParameter deleteWhereParam2 = sqlCeDataAdapter.DeleteCommand.Parameters.Add("@Counted_LocationID", SqlDbType.Int);
+                    deleteWhereParam2.SourceColumn = "Counted_LocationID";
+                    deleteWhereParam2.SourceVersion = DataRowVersion.Original;
 
 
                     /////////////////////////////////////////////////////////////////
@@ -1867,15 +1867,15 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
 
                     // The WHERE parameters come after the SET parameters in the command's
                     // collection.
-                    SqlCeParameter WHereParam1 = (SqlCeParameter)sqlCeDataAdapter.UpdateCommand.Parameters.Add("@Counted_ItemUID", SqlDbType.UniqueIdentifier);
-                    WHereParam1.SourceColumn = "Counted_ItemUID";
+                    SqlCeParameter updateWhereParam1 = sqlCeDataAdapter.UpdateCommand.Parameters.Add("@Counted_ItemUID", SqlDbType.UniqueIdentifier);
+                    updateWhereParam1.SourceColumn = "Counted_ItemUID";
                     // The WHERE key uses the Original values, so editing the item or location
                     // moves the existing record instead of updating nothing.
-                    WHereParam1.SourceVersion = DataRowVersion.Original;
+                    updateWhereParam1.SourceVersion = DataRowVersion.Original;
 
-                    SqlCeParameter WsHereParam2 = (SqlCeParameter)sqlCeDataAdapter.UpdateCommand.Parameters.Add("@Counted_LocationID", SqlDbType.Int);
-                    WsHereParam2.SourceColumn = "Counted_LocationID";
-                    WsHereParam2.SourceVersion = DataRowVersion.Original;
+                    SqlCeParameter updateWhereParam2 = sqlCeDataAdapter.UpdateCommand.Parameters.Add("@Counted_LocationID", SqlDbType.Int);
+                    updateWhereParam2.SourceColumn = "Counted_LocationID";
+                    updateWhereParam2.SourceVersion = DataRowVersion.Original;
 
 
                     ///////////////////////////////////////////////////////////////////////
@@ -2038,8 +2038,8 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
                     SqlCeCommand mySqlCeCommand = new SqlCeCommand(selectStr, mySqlCeConnection);
                     myDataAdapter.SelectCommand = mySqlCeCommand;
 
-                    SqlCeParameter sqlCeParamUserName = mySqlCeCommand.Parameters.Add("@UID", SqlDbType.UniqueIdentifier);
-                    sqlCeParamUserName.Value = SearchUID;
+                    SqlCeParameter sqlCeParamUID = mySqlCeCommand.Parameters.Add("@UID", SqlDbType.UniqueIdentifier);
+                    sqlCeParamUID.Value = SearchUID;
 
                     myDataAdapter.Fill(DataSetResults, "Results");
 
@@ -2170,23 +2170,23 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             aRScanAdjInvTempRow.AdjInvTemp_ScannedDeleted = aRScanScannedRow.Scanned_Deleted;
             aRScanAdjInvTempRow.AdjInvTemp_ScannedItemRowVersion = aRScanScannedRow.Scanned_ItemRowVersion;
 
-            DatasetARScanDBItems.ItemsRow beItemsRow;
+            DatasetARScanDBItems.ItemsRow dbItemsRow;
 
-            if (GetItemByItemUID(aRScanScannedRow.Scanned_ItemUID, out beItemsRow))
+            if (GetItemByItemUID(aRScanScannedRow.Scanned_ItemUID, out dbItemsRow))
             {
                 // Found item let's get all the required item info from matching DB item rec            
-                aRScanAdjInvTempRow.AdjInvTemp_ItemName = beItemsRow.Name;
-                aRScanAdjInvTempRow.AdjInvTemp_ItemDescription = beItemsRow.Description;
-                aRScanAdjInvTempRow.AdjInvTemp_AverageCost = beItemsRow.AverageCost;
+                aRScanAdjInvTempRow.AdjInvTemp_ItemName = dbItemsRow.Name;
+                aRScanAdjInvTempRow.AdjInvTemp_ItemDescription = dbItemsRow.Description;
+                aRScanAdjInvTempRow.AdjInvTemp_AverageCost = dbItemsRow.AverageCost;
                 // The line amount is average cost times scanned quantity. Example: cost 2.50 × qty
                 // 4 = 10.00.
-                aRScanAdjInvTempRow.AdjInvTemp_Amount = beItemsRow.AverageCost * aRScanScannedRow.Scanned_Quantity;
+                aRScanAdjInvTempRow.AdjInvTemp_Amount = dbItemsRow.AverageCost * aRScanScannedRow.Scanned_Quantity;
                 aRScanAdjInvTempRow.AdjInvTemp_AccountUID = AccountUID;
                 aRScanAdjInvTempRow.AdjInvTemp_JobUID = JobUID;
                 aRScanAdjInvTempRow.AdjInvTemp_Memo = "";
 
                 // Just check to make sure Scanned data is consistent with DB
-                if ((aRScanScannedRow.Scanned_ItemNumber != beItemsRow.Number) || (aRScanScannedRow.Scanned_ItemBarcode != beItemsRow.Barcode))
+                if ((aRScanScannedRow.Scanned_ItemNumber != dbItemsRow.Number) || (aRScanScannedRow.Scanned_ItemBarcode != dbItemsRow.Barcode))
                 {
                     ErrorLog.LogError(string.Format(@"Error in ARScanDB ConvertOneScannedToAdjInvTempRec:
  Item Number or Barcode Mismatch. Wrong database or barcode changed?
@@ -2198,9 +2198,9 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
  Barcode in DataB: {4}",
                                                     aRScanScannedRow.Scanned_ItemUID,
                                                     aRScanScannedRow.Scanned_ItemNumber,
-                                                    beItemsRow.Number,
+                                                    dbItemsRow.Number,
                                                     aRScanScannedRow.Scanned_ItemBarcode,
-                                                    beItemsRow.Barcode), true);
+                                                    dbItemsRow.Barcode), true);
                     return false;
                 }
 
