@@ -45,13 +45,9 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         /// </summary>
         public SqlCeConnection GetSQLCeConnection()
         {
-            SqlCeConnection sqlCeConnection;
-
             try
             {
-                string ConnStr = this.GetConnectionString();
-                sqlCeConnection = new SqlCeConnection(ConnStr);
-                return sqlCeConnection;
+                return new SqlCeConnection(this.GetConnectionString());
             }
             catch (SqlCeException SqlExp)
             {
@@ -1408,9 +1404,7 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         /// </summary>
         public bool AddScannedToMemScanTempDataset(ARScanDBStocktake aRScanDBStocktake, ref DatasetARScanDBScanTemp dsScanTemp)
         {
-            DatasetARScanDBScanned datasetARScanDBScanned = new DatasetARScanDBScanned();
-
-            datasetARScanDBScanned = aRScanDBStocktake.GetScanned();
+            DatasetARScanDBScanned datasetARScanDBScanned = aRScanDBStocktake.GetScanned();
 
             if (datasetARScanDBScanned == null)
                 return (false);
@@ -2229,12 +2223,9 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
         /// </summary>
         public bool AddScannedToMemAdjInvTempDataset(ARScanDBStocktake aRScanDBStocktake, Guid AccountUID, Guid JobUID, ref DatasetARScanDBAdjInvTemp dsAdjInvTemp)
         {
-            DatasetARScanDBScanned datasetARScanDBScanned = new DatasetARScanDBScanned();
-
-
             // The scanned rows come from the stocktake object passed in, not from this database
             // file.
-            datasetARScanDBScanned = aRScanDBStocktake.GetScanned();
+            DatasetARScanDBScanned datasetARScanDBScanned = aRScanDBStocktake.GetScanned();
 
             if (datasetARScanDBScanned == null)
                 return (false);

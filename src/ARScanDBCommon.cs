@@ -444,47 +444,39 @@ namespace EvnoTia.ARScan.Data.ARScanDBLib
             // Read the synch db and bulid up the data sets to be inserted into the Download DB
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Title, "Reading System Parameters", "", StepCount, Pos++)) return false;
-            DatasetARScanDBParams DsARScanParams = new DatasetARScanDBParams();
-            DsARScanParams = aRScanDB.GetParams();
+            DatasetARScanDBParams DsARScanParams = aRScanDB.GetParams();
             // A null data set counts as a failed read. The copy stops here, leaving the empty
             // database in place, and only the getter itself logs anything.
             if (null == DsARScanParams) return false;
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Progress, "Reading Tax Codes", "", StepCount, Pos++)) return false;
-            DatasetARScanDBTaxCodes DsARScanTaxCodes = new DatasetARScanDBTaxCodes();
-            DsARScanTaxCodes = aRScanDB.GetTaxCodes();
+            DatasetARScanDBTaxCodes DsARScanTaxCodes = aRScanDB.GetTaxCodes();
             if (null == DsARScanTaxCodes) return false;
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Progress, "Reading Jobs", "", StepCount, Pos++)) return false;
-            DatasetARScanDBJobs DsARScanJobs = new DatasetARScanDBJobs();
             // All eight data sets are loaded into memory before the download connection opens. The
             // transaction therefore stays open only while rows are being written.
-            DsARScanJobs = aRScanDB.GetJobs(true);
+            DatasetARScanDBJobs DsARScanJobs = aRScanDB.GetJobs(true);
             if (null == DsARScanJobs) return false;
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Progress, "Reading Employees", "", StepCount, Pos++)) return false;
-            DatasetARScanDBEmployees DsARScanEmployees = new DatasetARScanDBEmployees();
-            DsARScanEmployees = aRScanDB.GetEmployees();
+            DatasetARScanDBEmployees DsARScanEmployees = aRScanDB.GetEmployees();
             if (null == DsARScanEmployees) return false;
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Progress, "Reading Customers", "", StepCount, Pos++)) return false;
-            DatasetARScanDBCustomers DsARScanCustomers = new DatasetARScanDBCustomers();
-            DsARScanCustomers = aRScanDB.GetCustomers();
+            DatasetARScanDBCustomers DsARScanCustomers = aRScanDB.GetCustomers();
             if (null == DsARScanCustomers) return false;
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Progress, "Reading Items", "", StepCount, Pos++)) return false;
-            DatasetARScanDBItems DsARScanItems = new DatasetARScanDBItems();
-            DsARScanItems = aRScanDB.GetItems(Defines.enumItemType.SERVICEORPRODUCTITEM, false);
+            DatasetARScanDBItems DsARScanItems = aRScanDB.GetItems(Defines.enumItemType.SERVICEORPRODUCTITEM, false);
             if (DsARScanItems == null) return false;
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Progress, "Reading Item Price Matrix", "", StepCount, Pos++)) return false;
-            DatasetARScanDBItemPriceMatrix DsARScanItemPriceMatrix = new DatasetARScanDBItemPriceMatrix();
-            DsARScanItemPriceMatrix = aRScanDB.GetItemPriceMatrix();
+            DatasetARScanDBItemPriceMatrix DsARScanItemPriceMatrix = aRScanDB.GetItemPriceMatrix();
             if (null == DsARScanItemPriceMatrix) return false;
 
             if (ReportProgressAndCheckCancel(BLProgressEventArgs.enumProgressStatus.Progress, "Reading Payment Methods", "", StepCount, Pos++)) return false;
-            DatasetARScanDBPaymentMethods DsARScanPaymentMethods = new DatasetARScanDBPaymentMethods();
-            DsARScanPaymentMethods = aRScanDB.GetPaymentMethods();
+            DatasetARScanDBPaymentMethods DsARScanPaymentMethods = aRScanDB.GetPaymentMethods();
             if (null == DsARScanPaymentMethods) return false;
 
 
