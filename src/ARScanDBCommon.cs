@@ -1,14 +1,8 @@
 using System;
-using System.Linq;
 using System.Text;
-using System.IO;
 using System.Data;
 using System.Data.SqlServerCe;
-using System.Data.SqlClient;
-using System.Runtime.Remoting.Contexts;
-using System.Windows.Forms;
 
-using Microsoft.Win32;
 using EvnoTia.Common;
 using EvnoTia.ARScan.Common;
 using EvnoTia.ARScan.Data.ARScanDBLib.DataSets;

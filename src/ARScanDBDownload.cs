@@ -1,4 +1,3 @@
-using EvnoTia.ARScan.Data.ARScanDBLib.DataSets;
 using EvnoTia.Common;
 using System;
 using System.Data.SqlServerCe;
